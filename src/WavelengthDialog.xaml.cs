@@ -23,6 +23,7 @@ namespace SyneFen
             set
             {
                 _wavelength = value;
+                rectColor.Fill = new SolidColorBrush(this.RGB);
                 this.PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs("Wavelength"));
             }
         }
@@ -124,9 +125,6 @@ namespace SyneFen
             // Set after DataContext so PropertyChanged pushes these values into the sliders.
             Wavelength = wavelengthIn;
             Bandwidth = bandwidthIn;
-
-            // Filled once from the starting wavelength; RGB raises no change notification.
-            rectColor.Fill = new SolidColorBrush(this.RGB);
         }
 
         // OK button pressed
