@@ -203,7 +203,9 @@ namespace SyneFen
                 byte[] response = new byte[4];
                 try
                 {
-                    port.Read(response, 0, 4);
+                    // The reply may arrive in pieces, so read until all four bytes are in.
+                    for (int count = 0; count < 4; )
+                        count += port.Read(response, count, 4 - count);
                 }
                 catch (TimeoutException)
                 {
